@@ -15,7 +15,7 @@ public class Graphic : MonoBehaviour
 
 public sealed class Image : Graphic
 {
-    public enum Type { Simple, Sliced }
+    public enum Type { Simple }
 
     public Sprite sprite;
     public Type type;

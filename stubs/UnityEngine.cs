@@ -37,7 +37,6 @@ public class Object
 public sealed class GameObject : Object
 {
     public string name;
-    public bool activeSelf { get; private set; } = true;
     public Transform transform { get; }
     internal readonly List<Component> components = new();
 
@@ -48,7 +47,10 @@ public sealed class GameObject : Object
         foreach (var type in components.Where(t => !typeof(Transform).IsAssignableFrom(t))) Add(type);
     }
 
-    public void SetActive(bool value) { activeSelf = value; }
+    /// <summary>
+    /// Shows or hides the object; nothing is drawn here.
+    /// </summary>
+    public void SetActive(bool value) { }
 
     public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
