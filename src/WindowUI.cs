@@ -68,8 +68,8 @@ internal static class WindowUI
             // Without btn-box the anchor falls back to the panel's top-right corner; the
             // right-middle pivot then puts the button 28 units left and 65 units below that
             // anchor.
-            rt.anchorMin = box != null ? box.anchorMin : new Vector2(1, 1);
-            rt.anchorMax = box != null ? box.anchorMax : new Vector2(1, 1);
+            rt.anchorMin = box != null ? box.anchorMin : Vector2.one;
+            rt.anchorMax = box != null ? box.anchorMax : Vector2.one;
             rt.pivot = new Vector2(1, 0.5f);
             rt.sizeDelta = new Vector2(235, 30);
             rt.anchoredPosition = new Vector2(-28, -65);
